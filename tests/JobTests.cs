@@ -45,7 +45,7 @@ namespace SpectatePlus.Tests
         [Fact]
         public void EdgePanStopsAtTheMapEdge()
         {
-            Assert.Equal("camera 40.20 0.00 size 11.14", Session.Camera("kill 0;frames 2;scroll 10;mouse 1919 540;frames 600"));
+            Assert.Equal("camera 40.20 0.00 size 11.14", Session.Camera("kill 0;frames 2;scroll 10;frames 1;mouse 1919 540;frames 600"));
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace SpectatePlus.Tests
         [InlineData("key D;frames 1;key D;frames 2", "Bob")]
         [InlineData("key D;frames 1;key D;frames 1;key D;frames 1;key D;frames 2", "Ann")]
         [InlineData("key A;frames 2", "Bot 4")]
+        [InlineData("player 5 remote 5 5 Eve;player 4 remote 4 4 Dan;key A;frames 2", "Eve")]
         [InlineData("key D;frames 1;key A;frames 2", "Bot 4")]
         [InlineData("key D;frames 1;key D;frames 1;kill 2;frames 2", "Bot 4")]
         [InlineData("key A;frames 1;kill 3;frames 2", "Ann")]
@@ -48,8 +49,8 @@ namespace SpectatePlus.Tests
         [InlineData("scroll 20;frames 2", "camera 0.00 0.00 size 10.00")]
         [InlineData("scroll -5;frames 2", "camera 0.00 0.00 size 40.00")]
         [InlineData("key D;frames 1;scroll 1;frames 2", "camera 20.89 10.00 size 22.00")]
-        [InlineData("key D;frames 1;scroll 30;frames 2", "camera 30.00 10.00 size 10.00")]
-        [InlineData("key D;frames 1;scroll -30;frames 2", "camera 0.00 0.00 size 40.00")]
+        [InlineData("key D;frames 1;scroll 30;frames 1;scroll -1;frames 2", "camera 30.00 10.00 size 11.36")]
+        [InlineData("key D;frames 1;scroll -30;frames 1;scroll 1;frames 2", "camera 0.00 4.80 size 35.20")]
         public void ZoomStaysBetweenHalfTheNormalViewAndTheFullMap(string commands, string camera)
         {
             Assert.Equal(camera, Session.Camera("kill 0;frames 1;" + commands));
@@ -99,6 +100,13 @@ namespace SpectatePlus.Tests
             {
                 PhotonNetwork.OfflineMode = false;
             }
+        }
+
+        [Fact]
+        public void HudFadesOutOverTwelveFrames()
+        {
+            string[] huds = Session.Run("kill 0;frames 20;revive 0;frames 11;frames 1").Where(l => l.StartsWith("hud: ")).ToArray();
+            Assert.Equal(new[] { "hud: SPECTATING", "hud: -" }, huds.TakeLast(2).Select(l => l.Split(" | ")[0]));
         }
 
         [Fact]
