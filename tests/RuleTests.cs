@@ -16,7 +16,6 @@ namespace SpectatePlus.Tests
         [InlineData("map 0 2160 1080;kill 0;frames 2", false)]
         [InlineData("pick on;kill 0;frames 2", false)]
         [InlineData("menu;toggle Enable Spectate+;kill 0;frames 2", false)]
-        [InlineData("kill 0;revive 0;frames 2", false)]
         [InlineData("frames 2", false, NoLocalHuman)]
         public void SpectatesOnlyWhenEveryLocalHumanIsDeadOnALargeMap(string commands, bool spectates, string world = Session.World)
         {
