@@ -33,7 +33,8 @@ namespace SpectatePlus.Tests
         [Fact]
         public void FullMapKeyUnfollows()
         {
-            Assert.Equal("camera 0.00 0.00 size 40.00", Session.Camera("kill 0;key D;frames 2;key S;frames 2"));
+            string[] cameras = Session.Run("kill 0;key D;frames 1;scroll 1;frames 1;key S;frames 2;key D;frames 2").Where(l => l.StartsWith("camera ")).ToArray();
+            Assert.Equal(new[] { "camera 0.00 0.00 size 40.00", "camera 15.56 10.00 size 25.00" }, cameras.TakeLast(2));
         }
 
         [Fact]
