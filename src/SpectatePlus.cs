@@ -10,8 +10,8 @@ using UnityEngine.UI;
 namespace SpectatePlus
 {
     [BepInDependency("com.willis.rounds.unbound", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInDependency("io.olavim.rounds.mapsextended", BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInPlugin(ModId, ModName, "1.0.0")]
+    [BepInDependency(MapsExtBridge.MapsExtendedGuid, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInPlugin(ModId, ModName, Version)]
     [BepInProcess("Rounds.exe")]
     public class SpectatePlus : BaseUnityPlugin
     {
