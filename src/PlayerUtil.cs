@@ -59,8 +59,7 @@ namespace SpectatePlus
         {
             // Passing true includes inactive children. The match uses a type-name prefix, so no
             // reference to the AI's assembly is needed.
-            var behaviours = p.GetComponentsInChildren<MonoBehaviour>(true);
-            foreach (MonoBehaviour behaviour in behaviours)
+            foreach (MonoBehaviour behaviour in p.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 if (behaviour != null && behaviour.GetType().Name.StartsWith("PlayerAI", StringComparison.Ordinal))
                 {
