@@ -294,8 +294,7 @@ namespace SpectatePlus
 
         /// <summary>
         /// Keeps a view of this half-height inside the map; an axis where the view is at least as
-        /// wide as the map is centred on 0. The bounds use the full view width rather than its
-        /// half, so this allows less travel than the view edges alone would need.
+        /// wide as the map is centred on 0.
         /// </summary>
         private Vector2 ClampCenter(Vector2 center, float size)
         {

@@ -58,8 +58,8 @@ namespace SpectatePlus
             // to 5.
             EdgePanSpeed = Config.Bind("Panning", "EdgePanSpeed", 1.5f,
                 new ConfigDescription("How fast edge panning moves.", new AcceptableValueRange<float>(0.25f, 5f)));
-            // Margin is a fraction of the screen: at 0.04 on a 1920-pixel-wide screen, panning
-            // starts within about 77 pixels of the edge.
+            // Margin is a fraction of the screen's shorter side: at 0.04 on a 1080-pixel-high
+            // screen, panning starts within about 43 pixels of the edge.
             EdgePanMargin = Config.Bind("Panning", "EdgePanMargin", 0.04f,
                 new ConfigDescription("How close to the edge (fraction of screen) the mouse must be to pan.", new AcceptableValueRange<float>(0.01f, 0.2f)));
 
